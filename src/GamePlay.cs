@@ -264,7 +264,9 @@ namespace WindowsGame1.Scene
             if (ball.position.X + ball.sprite.Width > viewportRect.Width || ball.position.X < 0)
             {
                 soundBank.PlayCue("PongBallHit");
-                ball.velocity.X *= -1;
+                // Points the ball away from the wall it crossed; a plain flip would turn it back into the
+                // wall when a bar hit has already turned it.
+                ball.velocity.X = ball.position.X < 0 ? Math.Abs(ball.velocity.X) : -Math.Abs(ball.velocity.X);
             }
             if (ball.position.Y < 0)
             {

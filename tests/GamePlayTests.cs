@@ -254,6 +254,25 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
+        public void RuleSideWallsTurnTheBallBackInEvenWhenItIsAlreadyHeadingIn()
+        {
+            fixture.Run(() =>
+            {
+                Playing();
+                GameObject ball = Get<GameObject>("ball");
+                // A bar hit beside a wall can leave the ball inside the wall, already turned back in.
+                ball.position = new Vector2(-5, 200);
+                ball.velocity = new Vector2(3, -3);
+                Frames(2);
+                Assert.Equal(new Vector2(1, 194), ball.position);
+                ball.position = new Vector2(389, 200);
+                ball.velocity = new Vector2(-3, -3);
+                Frames(2);
+                Assert.Equal(new Vector2(383, 194), ball.position);
+            });
+        }
+
+        [Fact]
         public void RuleBarStopsAtBothEdges()
         {
             fixture.Run(() =>
