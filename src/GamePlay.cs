@@ -157,8 +157,8 @@ namespace WindowsGame1.Scene
                 // Only stored while unpaused, so the Space press check compares against the last
                 // unpaused frame.
                 prevKeyboardState = keyboardState;
-                audioEngine.Update();
             }
+            audioEngine.Update();
             base.Update(gameTime);
         }
 
