@@ -290,6 +290,7 @@ namespace WindowsGame1.Scene
                 }
                 else
                 {
+                    strMsg = "Please Enter 'P' To Start.";
                     Game1.SceneManager.AddScene(new GameOver(Game));
                     soundBank.PlayCue("lose");
                     BeginPause();
