@@ -65,13 +65,13 @@ namespace WindowsGame1.Tests
     }
 
     /// <summary>
-    /// Runs a class's tests in the order of their names, so the start screen is seen before any test plays.
+    /// Runs a class's tests in the order they are written, so the start screen is seen before any test plays.
     /// </summary>
-    public class ByName : ITestCaseOrderer
+    public class InDeclarationOrder : ITestCaseOrderer
     {
         public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
         {
-            return testCases.OrderBy(testCase => testCase.TestMethod.Method.Name);
+            return testCases.OrderBy(testCase => testCase.TestMethod.Method.ToRuntimeMethod().MetadataToken);
         }
     }
 }

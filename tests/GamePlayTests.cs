@@ -9,10 +9,10 @@ using Xunit;
 namespace WindowsGame1.Tests
 {
     /// <summary>
-    /// One test a job of the game, then the rules they rest on, all through the GamePlay scene that Game1 starts.
+    /// What a player does, then the rules beneath it, all through the GamePlay scene that Game1 starts.
     /// </summary>
     [Collection("game")]
-    [TestCaseOrderer("WindowsGame1.Tests.ByName", "WindowsGame1.Tests")]
+    [TestCaseOrderer("WindowsGame1.Tests.InDeclarationOrder", "WindowsGame1.Tests")]
     public class GamePlayTests
     {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
@@ -93,7 +93,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void J1_StartShowsTheWholeFieldPausedOnTheStartMessage()
+        public void StartShowsTheWholeFieldPausedOnTheStartMessage()
         {
             fixture.Run(() =>
             {
@@ -113,7 +113,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void J2_PStartsPausesAndResumesWhereTheBallStood()
+        public void PStartsPausesAndResumesWhereTheBallStood()
         {
             fixture.Run(() =>
             {
@@ -137,7 +137,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void J3_BarMovesWithTheArrowKeysAndJumpsToTheMouse()
+        public void BarMovesWithTheArrowKeysAndJumpsToTheMouse()
         {
             fixture.Run(() =>
             {
@@ -155,7 +155,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void J4_BallBouncesOffTheWallTheTopAndTheBarWhichSteersIt()
+        public void BallBouncesOffTheWallTheTopAndTheBarWhichSteersIt()
         {
             fixture.Run(() =>
             {
@@ -173,7 +173,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void J5_BallBreaksABlockScoresAndTurns()
+        public void BallBreaksABlockScoresAndTurns()
         {
             fixture.Run(() =>
             {
@@ -187,7 +187,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void J6_FireModeShootsACannonBallThatBreaksTheFirstBlockAbove()
+        public void FireModeShootsACannonBallThatBreaksTheFirstBlockAbove()
         {
             fixture.Run(() =>
             {
@@ -208,7 +208,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void J7_ClearingTheLastBlockWinsAndPStartsTheNextLevel()
+        public void ClearingTheLastBlockWinsAndPStartsTheNextLevel()
         {
             fixture.Run(() =>
             {
@@ -229,7 +229,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void J8_MissingTheBallShowsGameOverAndPRestartsTheRound()
+        public void MissingTheBallShowsGameOverAndPRestartsTheRound()
         {
             fixture.Run(() =>
             {
@@ -254,7 +254,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void RuleSideWallsTurnTheBallBackInEvenWhenItIsAlreadyHeadingIn()
+        public void SideWallsTurnTheBallBackInEvenWhenItIsAlreadyHeadingIn()
         {
             fixture.Run(() =>
             {
@@ -273,7 +273,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void RuleBarStopsAtBothEdges()
+        public void BarStopsAtBothEdges()
         {
             fixture.Run(() =>
             {
@@ -289,7 +289,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void RuleBarHitSidewaysSpeedIsCappedAt6EitherWay()
+        public void BarHitSidewaysSpeedIsCappedAt6EitherWay()
         {
             fixture.Run(() =>
             {
@@ -300,7 +300,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void RuleCannonFiresOnlyFrom25HitsAndOneAtATime()
+        public void CannonFiresOnlyFrom25HitsAndOneAtATime()
         {
             fixture.Run(() =>
             {
